@@ -599,7 +599,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             }
         }
 
-        protected UsingStatements GetCurrentUsingStatements(string fileText, FunctionLanguage language, ref int insertLine)
+        protected internal static UsingStatements GetCurrentUsingStatements(string fileText, FunctionLanguage language, ref int insertLine)
         {
             UsingStatements usingStatements = new UsingStatements();
             string usingString = "using ";

@@ -155,6 +155,22 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			return asyncObj.Version;
 		}
 
+		/// <summary>
+		/// Removes the project from the current solution; its files stay on disk.
+		/// </summary>
+		public static void RemoveProject(
+			_DTE dte,
+			Project project)
+		{
+			// create asynchronous call object
+			DTEAsynchronousCall.CallRemoveProject asyncObj = new DTEAsynchronousCall.CallRemoveProject(
+				dte,
+				project);
+
+			// make the call
+			DTEAsynchronousCall.MakeCall(asyncObj.AsyncDelegate);
+		}
+
 		#endregion
 
 		#region Asynchronous call implementations
@@ -385,6 +401,32 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 				// The DTE Version property is read inside the call object, so the read runs under
 				// MakeCall like every other call here.
 				_version = _dte.Version;
+			}
+		}
+
+		protected class CallRemoveProject: DTEAsyncCallObject
+		{
+			#region Members
+
+			private Project _project = null;
+
+			#endregion
+
+			#region Construction
+
+			public CallRemoveProject(
+				_DTE dte,
+				Project project):
+				base(dte)
+			{
+				_project = project;
+			}
+
+			#endregion
+
+			public override void Call()
+			{
+				_dte.Solution.Remove(_project);
 			}
 		}
 		#endregion
