@@ -1,0 +1,17 @@
+using System;
+
+namespace Sample
+{
+    public class Calc
+    {
+        public int Add(int a, int b)
+        {
+            return a + b;
+        }
+
+        public int Subtract(int a, int b)
+        {
+            return a - b;
+        }
+    }
+}

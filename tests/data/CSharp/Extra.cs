@@ -1,0 +1,6 @@
+namespace Sample
+{
+    public class Extra
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sample
+{
+    public static class Util
+    {
+        public static string Name()
+        {
+            return "Sample";
+        }
+    }
+}

@@ -1,0 +1,11 @@
+#include <stdio.h>
+
+__declspec(dllexport) int Add(int a, int b)
+{
+	return a + b;
+}
+
+__declspec(dllexport) void Hello(const char *name)
+{
+	printf("Hello %s\n", name);
+}

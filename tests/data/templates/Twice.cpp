@@ -1,0 +1,8 @@
+class Template
+{
+public:
+	static int Twice(int value)
+	{
+		return value * 2;
+	}
+};
