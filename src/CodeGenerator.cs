@@ -133,7 +133,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 // Not finding the function is expected for a new, above or below insert. Replace
                 // needs an existing function, so for Replace every error propagates. Any other
                 // error is dropped for the non-replace options.
-                if (ex.ErrorCode != VSErrorType.VSFunctionNotFoundError && insertOption == InsertFunctionOption.InsertReplace)
+                if (insertOption == InsertFunctionOption.InsertReplace)
                 {
                     throw;
                 }

@@ -3,8 +3,8 @@ using System.IO;
 using NationalInstruments.Internal.VSCodeGeneration;
 using Xunit;
 
-// The stand-in keeps one console and writes the sample files, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// Each call into Visual Studio waits 200 ms (AsynchronousCall.MakeCall), so the test classes run side by side.
+[assembly: CollectionBehavior(MaxParallelThreads = 8)]
 
 /// <summary>A fresh copy of tests/data, with the stand-in of Visual Studio started on it.</summary>
 public class Sample : IDisposable
@@ -41,6 +41,29 @@ public class Sample : IDisposable
         if (!CodeGen.DoesProjectExistInSolution(Dte, File(relativePath), out project))
             project = CodeGen.AddProjectToSolution(Dte, File(relativePath));
         return project;
+    }
+
+    public EnvDTE.ProjectItem Source(EnvDTE.Project project, string relativePath)
+    {
+        EnvDTE.ProjectItem source;
+        if (!CodeGen.DoesSourceExistInProject(Dte, project, File(relativePath), out source))
+            source = CodeGen.AddSourceToProject(Dte, project, File(relativePath));
+        return source;
+    }
+
+    /// <summary>The line and column of the caret in the source's document.</summary>
+    public (int, int) Caret(EnvDTE.ProjectItem source)
+    {
+        EnvDTE.TextPoint caret = ((EnvDTE.TextDocument)source.Document.Object("TextDocument")).Selection.ActivePoint;
+        return (caret.Line, caret.LineCharOffset);
+    }
+
+    /// <summary>The line and column of the first fragment in the text after another.</summary>
+    public static (int, int) Position(string text, string fragment, string after)
+    {
+        int offset = text.IndexOf(fragment, text.IndexOf(after, StringComparison.Ordinal), StringComparison.Ordinal);
+        int lineStart = text.LastIndexOf('\n', offset) + 1;
+        return (text.Substring(0, offset).Split('\n').Length, offset - lineStart + 1);
     }
 
     public void Dispose()

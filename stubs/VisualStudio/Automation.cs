@@ -89,17 +89,29 @@ namespace VisualStudioStandIn
     {
     }
 
-    /// <summary>What a C# or Visual Basic code element is: the library casts it to each of these.</summary>
-    public interface ICodeElement : EnvDTE.CodeElement, EnvDTE.CodeFunction, EnvDTE.CodeClass, EnvDTE.CodeNamespace
+    // What the code elements of each kind are: the library casts an element to each of these.
+    public interface ICodeNamespaceElement : EnvDTE.CodeElement, EnvDTE.CodeNamespace
     {
     }
 
-    /// <summary>A C++ code element, which is also a VC++ code function.</summary>
-    public interface IVCCodeElement : ICodeElement, Microsoft.VisualStudio.VCCodeModel.VCCodeFunction
+    public interface ICodeClassElement : EnvDTE.CodeElement, EnvDTE.CodeClass
     {
     }
 
-    public interface ICodeParameter : EnvDTE.CodeElement, EnvDTE.CodeParameter
+    /// <summary>A C++ class, which is the collection of its member functions too.</summary>
+    public interface IVCCodeClassElement : ICodeClassElement, EnvDTE.CodeElements
+    {
+    }
+
+    public interface ICodeFunctionElement : EnvDTE.CodeElement, EnvDTE.CodeFunction
+    {
+    }
+
+    public interface IVCCodeFunctionElement : ICodeFunctionElement, Microsoft.VisualStudio.VCCodeModel.VCCodeFunction
+    {
+    }
+
+    public interface ICodeParameterElement : EnvDTE.CodeElement, EnvDTE.CodeParameter
     {
     }
 

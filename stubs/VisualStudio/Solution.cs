@@ -96,6 +96,7 @@ namespace VisualStudioStandIn
     public class Project : AutomationObject
     {
         private static readonly string[] _itemKinds = { "Compile", "ClCompile", "ClInclude" };
+        private CodeModel _codeModel;
 
         internal Project(DTE dte, string fullName)
         {
@@ -131,6 +132,11 @@ namespace VisualStudioStandIn
         }
 
         public ProjectItems ProjectItems { get; private set; }
+
+        public CodeModel CodeModel
+        {
+            get { return _codeModel ?? (_codeModel = new CodeModel(this)); }
+        }
     }
 
     public class ProjectItems : AutomationObject
@@ -178,6 +184,9 @@ namespace VisualStudioStandIn
 
     public class ProjectItem : AutomationObject
     {
+        private SourceFile _source;
+        private FileCodeModel _fileCodeModel;
+
         internal ProjectItem(Project project, string path)
         {
             ContainingProject = project;
@@ -190,6 +199,17 @@ namespace VisualStudioStandIn
         }
 
         internal string Path { get; private set; }
+
+        /// <summary>The parsed code of the file, or null when it is not a code file.</summary>
+        internal SourceFile Source
+        {
+            get { return _source ?? (SourceFile.IsCode(Path) && File.Exists(Path) ? _source = new SourceFile(this) : null); }
+        }
+
+        public FileCodeModel FileCodeModel
+        {
+            get { return Source == null ? null : _fileCodeModel ?? (_fileCodeModel = new FileCodeModel(Source)); }
+        }
 
         public Project ContainingProject { get; private set; }
 

@@ -127,7 +127,10 @@ namespace VisualStudioStandIn
                 TextSpan span = TextSpan.FromBounds(spanStart, LineEnd(lastLine));
                 if (_workspace == null)
                     _workspace = new AdhocWorkspace();
-                foreach (TextChange change in Formatter.GetFormattedTextChanges(tree.GetRoot(), span, _workspace).OrderByDescending(c => c.Span.Start))
+                // The new lines keep the file's line breaks.
+                Microsoft.CodeAnalysis.Options.OptionSet options = _workspace.Options.WithChangedOption(FormattingOptions.NewLine,
+                    Extension == ".cs" ? LanguageNames.CSharp : LanguageNames.VisualBasic, Text.Contains("\r\n") ? "\r\n" : "\n");
+                foreach (TextChange change in Formatter.GetFormattedTextChanges(tree.GetRoot(), span, _workspace, options).OrderByDescending(c => c.Span.Start))
                     Replace(change.Span.Start, change.Span.End, change.NewText);
                 return;
             }
@@ -176,12 +179,20 @@ namespace VisualStudioStandIn
             return depth;
         }
 
-        private void Replace(int start, int end, string text)
+        /// <summary>Replaces the text between the offsets; the points at its end move to the end of the new text.</summary>
+        internal void Replace(int start, int end, string text)
         {
             if (Text.Substring(start, end - start) == text)
                 return;
-            Delete(start, end);
-            Insert(start, text, null);
+            Text = Text.Remove(start, end - start).Insert(start, text);
+            foreach (Point point in LivePoints())
+            {
+                if (point.Offset >= end)
+                    point.Offset += text.Length - (end - start);
+                else if (point.Offset > start)
+                    point.Offset = start;
+            }
+            Changed();
         }
 
         private IEnumerable<Point> LivePoints()

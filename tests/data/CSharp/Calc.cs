@@ -13,5 +13,11 @@ namespace Sample
         {
             return a - b;
         }
+
+        public static double Power(double x, ref double y, out string text)
+        {
+            text = "power";
+            return Math.Pow(x, y);
+        }
     }
 }

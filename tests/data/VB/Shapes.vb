@@ -8,5 +8,9 @@ Namespace Sample
 
         Public Sub Reset()
         End Sub
+
+        Public Shared Function Resize(ByVal value As Double, Optional ByVal factor As Double = 2) As Double
+            Return value / factor
+        End Function
     End Class
 End Namespace
