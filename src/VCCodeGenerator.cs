@@ -74,6 +74,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 				CodeFunctionAsynchronousCall.SetVCDeclarationText(createdFunction,
 					function.Modifiers + CodeFunctionAsynchronousCall.GetVCDeclarationText(createdFunction));
 			CodeFunctionAsynchronousCall.SetFunctionName(createdFunction, function.Name);
+			FormatFunction(createdFunction);
 
 			AddIncludeAndImportStatements(sourceDoc, function);
 			CodeModelAsynchronousCall.VCSynchronize(codeModel);
@@ -101,10 +102,18 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			CodeFunctionAsynchronousCall.SetVCFunctionBody(func, function.Body);
 			for (int i = 0; i < function.Parameters.Count; i++)
 				CodeParameterAsynchronousCall.ChangeName(CodeFunctionAsynchronousCall.GetParameterItem(func, i + 1), function.Parameters[i].Name);
+			FormatFunction(func);
 
 			AddIncludeAndImportStatements(sourceDoc, function);
 			CodeModelAsynchronousCall.VCSynchronize(codeModel);
 			return func;
+		}
+
+		/// <summary>Formats the whole function, whose body came from another place.</summary>
+		private void FormatFunction(CodeFunction function)
+		{
+			EditPoint start = EditPointAsynchronousCall.TextPointCreateEditPoint(CodeFunctionAsynchronousCall.GetStartPoint(function));
+			EditPointAsynchronousCall.SmartFormat(start, CodeFunctionAsynchronousCall.GetEndPoint(function));
 		}
 
 		#endregion

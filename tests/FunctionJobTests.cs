@@ -16,8 +16,9 @@ public abstract class FunctionJobTests
     protected abstract string ExistingName { get; }
     protected abstract string ExistingBodyLine { get; }
     protected abstract string BodyLine { get; }
-    /// <summary>The lines that the template brings into the file: usings, Imports or #includes.</summary>
+    /// <summary>The lines that the insert brings into a file: usings, Imports, #includes or a declaration.</summary>
     protected abstract string[] Statements { get; }
+    protected virtual string StatementsFile => SourceFile;
 
     /// <summary>How the inserted function's signature reads in the source.</summary>
     protected abstract string Signature(string name);
@@ -41,7 +42,7 @@ public abstract class FunctionJobTests
         string text = sample.Text(SourceFile);
         Assert.Contains(Signature("Multiply"), text);
         foreach (string statement in Statements)
-            Assert.Contains(statement, text);
+            Assert.Contains(statement, sample.Text(StatementsFile));
         Assert.Equal(Sample.Position(text, BodyLine, Signature("Multiply")), sample.Caret(sample.Source(sample.Project(ProjectFile), SourceFile)));
     }
 

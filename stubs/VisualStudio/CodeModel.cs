@@ -38,8 +38,12 @@ namespace VisualStudioStandIn
         public List<CodeNode> Parameters = new List<CodeNode>();
         /// <summary>C++: the class a member function belongs to, also when it is defined outside it.</summary>
         public CodeNode Class;
-        /// <summary>C++: the declaration of a member function defined outside its class.</summary>
+        /// <summary>C++: the declaration of a member function defined apart from it, and the other way round.</summary>
         public CodeNode Declaration;
+        public CodeNode Definition;
+        /// <summary>C++: the class that a definition outside its class names, as "N::C".</summary>
+        public string QualifiedClass;
+        public SourceFile File;
 
         public IEnumerable<CodeNode> SelfAndDescendants()
         {
@@ -115,15 +119,28 @@ namespace VisualStudioStandIn
             get { return LanguageOf(Item.Path); }
         }
 
-        /// <summary>The constructs of the file's current text.</summary>
+        /// <summary>The constructs of the file's current text; C++ ones linked to those of the project's other files.</summary>
         internal List<CodeNode> Nodes
+        {
+            get
+            {
+                List<CodeNode> nodes = ParsedNodes;
+                if (Language == CodeModelLanguageConstants.vsCMLanguageVC)
+                    CppCode.Link(Item.ContainingProject);
+                return nodes;
+            }
+        }
+
+        internal List<CodeNode> ParsedNodes
         {
             get
             {
                 if (_nodes == null || _version != Buffer.Version)
                 {
                     _version = Buffer.Version;
-                    _nodes = Language == CodeModelLanguageConstants.vsCMLanguageVC ? CppCode.Parse(Buffer.Text) : RoslynCode.Parse(this);
+                    _nodes = Language == CodeModelLanguageConstants.vsCMLanguageVC ? CppCode.Parse(Buffer) : RoslynCode.Parse(this);
+                    foreach (CodeNode node in _nodes.SelectMany(node => node.SelfAndDescendants()))
+                        node.File = this;
                 }
                 return _nodes;
             }
@@ -141,9 +158,10 @@ namespace VisualStudioStandIn
             return element;
         }
 
+        /// <summary>The element of a construct of this or, in C++, another file.</summary>
         internal CodeElement ElementFor(CodeNode node)
         {
-            return ElementAt(node.Kind, node.Start);
+            return node.File.ElementAt(node.Kind, node.Start);
         }
     }
 
@@ -262,9 +280,10 @@ namespace VisualStudioStandIn
             throw Failure("The Visual Studio stand-in has no start point of " + part + " here");
         }
 
+        /// <summary>The members; a C++ member function defined apart from its declaration stands as its definition.</summary>
         public CodeElements Members
         {
-            get { return new CodeElements(this, () => Node.Members.Select(File.ElementFor).Cast<AutomationObject>().ToList()); }
+            get { return new CodeElements(this, () => Node.Members.Select(member => File.ElementFor(member.Definition ?? member)).Cast<AutomationObject>().ToList()); }
         }
 
         public CodeElements Parameters
@@ -322,7 +341,7 @@ namespace VisualStudioStandIn
         public CodeElement AddFunction(string name, vsCMFunction kind, object type, object position, vsCMAccess access, object location)
         {
             if (IsVC)
-                return CppCode.AddMemberFunction(this, name, TypeText(type), position, location as string);
+                return CppCode.AddMemberFunction(this, name, TypeText(type), Unwrap(position) as CodeElement, position, (string)location);
 
             CodeNode node = Node;
             string newLine = NewLine;
@@ -334,12 +353,12 @@ namespace VisualStudioStandIn
             string before = string.Empty;
             if (after != null)
             {
-                offset = NextLineStart(after.Node.End);
+                offset = Buffer.NextLineStart(after.Node.End);
                 before = newLine;
             }
             else if (Convert.ToInt32(position) == 0)
             {
-                offset = NextLineStart(node.BodyOpen);
+                offset = Buffer.NextLineStart(node.BodyOpen);
                 if (node.Members.Count > 0)
                     text += newLine;
             }
@@ -362,7 +381,7 @@ namespace VisualStudioStandIn
             string separator = node.Parameters.Count > 0 ? ", " : string.Empty;
             string text = TypeText(type) + " " + name;
             if (node.Declaration != null)
-                Buffer.Insert(node.Declaration.ParametersEnd, separator + text, null);
+                node.Declaration.File.Buffer.Insert(node.Declaration.ParametersEnd, separator + text, null);
             node = Node;
             Buffer.Insert(node.ParametersEnd, separator + text, null);
             return File.ElementAt(vsCMElement.vsCMElementParameter, node.ParametersEnd + separator.Length);
@@ -384,19 +403,19 @@ namespace VisualStudioStandIn
             get
             {
                 CodeNode declaration = Node.Declaration ?? Node;
-                return Buffer.Text.Substring(declaration.Start, declaration.ParametersEnd + 1 - declaration.Start);
+                return declaration.File.Buffer.Text.Substring(declaration.Start, declaration.ParametersEnd + 1 - declaration.Start);
             }
             set
             {
                 CodeNode declaration = Node.Declaration ?? Node;
-                Buffer.Replace(declaration.Start, declaration.ParametersEnd + 1, value);
+                declaration.File.Buffer.Replace(declaration.Start, declaration.ParametersEnd + 1, value);
             }
         }
 
         private void Rename(CodeNode node, string name)
         {
             if (node.Declaration != null)
-                Buffer.Replace(node.Declaration.NameStart, node.Declaration.NameEnd, name);
+                node.Declaration.File.Buffer.Replace(node.Declaration.NameStart, node.Declaration.NameEnd, name);
             node = Node;
             Buffer.Replace(node.NameStart, node.NameEnd, name);
         }
@@ -404,12 +423,6 @@ namespace VisualStudioStandIn
         internal string NewLine
         {
             get { return Buffer.Text.Contains("\r\n") ? "\r\n" : "\n"; }
-        }
-
-        internal int NextLineStart(int offset)
-        {
-            int lineBreak = Buffer.Text.IndexOf('\n', offset);
-            return lineBreak < 0 ? Buffer.Text.Length : lineBreak + 1;
         }
 
         internal static string TypeText(object type)

@@ -124,6 +124,9 @@ namespace VisualStudioStandIn
 
         internal DTE DTE { get; private set; }
 
+        /// <summary>The versions of the C++ files when their definitions were last linked to their classes.</summary>
+        internal string CppLinkStamp { get; set; }
+
         public string FullName { get; private set; }
 
         public string Name

@@ -96,6 +96,13 @@ namespace VisualStudioStandIn
             return end > 0 && Text[end - 1] == '\r' ? end - 1 : end;
         }
 
+        /// <summary>The start of the line after the one of the offset, or the end of the text.</summary>
+        public int NextLineStart(int offset)
+        {
+            int lineBreak = Text.IndexOf('\n', offset);
+            return lineBreak < 0 ? Text.Length : lineBreak + 1;
+        }
+
         /// <summary>The offset one character on, a line break counting as one character.</summary>
         public int Step(int offset, int direction)
         {
@@ -112,7 +119,8 @@ namespace VisualStudioStandIn
 
         /// <summary>
         /// Formats the lines from the one of start to the one of end: C# and Visual Basic as Roslyn
-        /// formats them, other text by indenting each line one tab for each brace it is inside.
+        /// formats them, other text by indenting each line one tab for each brace it is inside, and one
+        /// more where the line before goes on into it.
         /// </summary>
         public void SmartFormat(int start, int end)
         {
@@ -148,8 +156,24 @@ namespace VisualStudioStandIn
                     depth--;
                 if (lineText.StartsWith("#"))
                     depth = 0;
+                else if (!lineText.StartsWith("{") && !lineText.StartsWith("}") && IsContinued(line))
+                    depth++;
                 Replace(lineStart, textStart, new string('\t', Math.Max(0, depth)));
             }
+        }
+
+        /// <summary>Whether the code line before this one goes on into it, as "for (...)" or "else" do.</summary>
+        private bool IsContinued(int line)
+        {
+            for (line--; line >= 1; line--)
+            {
+                string previous = Text.Substring(LineStart(line), LineEnd(line) - LineStart(line));
+                int comment = previous.IndexOf("//", StringComparison.Ordinal);
+                previous = (comment < 0 ? previous : previous.Substring(0, comment)).Trim();
+                if (previous.Length > 0)
+                    return !previous.StartsWith("#") && ";{}:".IndexOf(previous[previous.Length - 1]) < 0;
+            }
+            return false;
         }
 
         /// <summary>The number of braces open at the offset, outside comments, strings and characters.</summary>

@@ -4,8 +4,8 @@ Counter::Counter() : _count(0)
 {
 }
 
-int Counter::Increment(int step)
+int Counter::Increment(int value)
 {
-	_count += step;
+	_count += value;
 	return _count;
 }

@@ -4,7 +4,7 @@ class Counter
 {
 public:
 	Counter();
-	int Increment(int step);
+	int Increment(int value);
 private:
 	int _count;
 };

@@ -9,3 +9,8 @@ __declspec(dllexport) void Hello(const char *name)
 {
 	printf("Hello %s\n", name);
 }
+
+__declspec(dllexport) int Total(int count, int * values)
+{
+	return count;
+}
