@@ -178,7 +178,7 @@ public static class Program
             (template.IsVBSub ? " (Sub)" : string.Empty));
         Console.WriteLine("Modifiers: " + template.Modifiers);
         foreach (FunctionParameter parameter in template.Parameters)
-            Console.WriteLine("Parameter: " + parameter.Modifier + parameter.VCTypeString + " " + parameter.Name +
+            Console.WriteLine("Parameter: " + parameter.Modifier + parameter.Name + ": " + parameter.VCTypeString +
                 (parameter.IsArray ? " (array)" : string.Empty) + (parameter.DefaultValue == string.Empty ? string.Empty : " = " + parameter.DefaultValue));
         foreach (UsingStatement statement in template.UsingStatements)
             Console.WriteLine("Using: " + statement.Text);

@@ -128,7 +128,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 // anchor for InsertAbove and InsertBelow.
                 func = GetFunction(function, codeElements, ProjectAsynchronousCall.GetCodeModel(project), insertOption, out insertElement, false, true);
             }
-            catch (VSException ex)
+            catch (VSException)
             {
                 // Not finding the function is expected for a new, above or below insert. Replace
                 // needs an existing function, so for Replace every error propagates. Any other
