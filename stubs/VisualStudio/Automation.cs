@@ -2,6 +2,7 @@
 // interfaces that the library calls, one DispatchProxy per object.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -32,6 +33,15 @@ namespace VisualStudioStandIn
         {
             AutomationProxy proxy = value as AutomationProxy;
             return proxy == null ? value : proxy.Target;
+        }
+
+        /// <summary>The item at a one-based index, as Visual Studio's collections count.</summary>
+        internal static T ItemAt<T>(IList<T> items, object index)
+        {
+            int position = Convert.ToInt32(index);
+            if (position < 1 || position > items.Count)
+                throw Failure("There is no item " + index + " in the collection");
+            return items[position - 1];
         }
 
         /// <summary>The HRESULT E_FAIL error that Visual Studio gives for a call it cannot do.</summary>

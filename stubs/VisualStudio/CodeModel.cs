@@ -159,7 +159,7 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>The element of a construct of this or, in C++, another file.</summary>
-        internal CodeElement ElementFor(CodeNode node)
+        internal static CodeElement ElementFor(CodeNode node)
         {
             return node.File.ElementAt(node.Kind, node.Start);
         }
@@ -214,7 +214,6 @@ namespace VisualStudioStandIn
                 CodeNode found = nodes.FirstOrDefault(node => node.Start == Marker.Offset);
                 if (found == null)
                 {
-                    int lineStart = File.Buffer.LineStart(Marker.Line);
                     found = nodes.Where(node => File.Buffer.LineStart(File.Buffer.LineOf(node.Start)) <= Marker.Offset && Marker.Offset < node.End)
                         .OrderBy(node => node.End - node.Start).FirstOrDefault();
                     if (found == null)
@@ -283,12 +282,12 @@ namespace VisualStudioStandIn
         /// <summary>The members; a C++ member function defined apart from its declaration stands as its definition.</summary>
         public CodeElements Members
         {
-            get { return new CodeElements(this, () => Node.Members.Select(member => File.ElementFor(member.Definition ?? member)).Cast<AutomationObject>().ToList()); }
+            get { return new CodeElements(this, () => Node.Members.Select(member => SourceFile.ElementFor(member.Definition ?? member)).Cast<AutomationObject>().ToList()); }
         }
 
         public CodeElements Parameters
         {
-            get { return new CodeElements(this, () => Node.Parameters.Select(File.ElementFor).Cast<AutomationObject>().ToList()); }
+            get { return new CodeElements(this, () => Node.Parameters.Select(SourceFile.ElementFor).Cast<AutomationObject>().ToList()); }
         }
 
         public TypeRef Type
@@ -311,9 +310,9 @@ namespace VisualStudioStandIn
             {
                 CodeNode node = Node;
                 if (node.Class != null)
-                    return File.ElementFor(node.Class);
+                    return SourceFile.ElementFor(node.Class);
                 if (node.Parent != null)
-                    return File.ElementFor(node.Parent).Members;
+                    return SourceFile.ElementFor(node.Parent).Members;
                 return File.Item.FileCodeModel.CodeElements;
             }
         }
@@ -469,7 +468,7 @@ namespace VisualStudioStandIn
 
         public CodeElements Members
         {
-            get { return new CodeElements(this, () => _codeModel.Merge(Parts.SelectMany(part => part.Node.Members.Select(part.File.ElementFor)))); }
+            get { return new CodeElements(this, () => _codeModel.Merge(Parts.SelectMany(part => part.Node.Members.Select(SourceFile.ElementFor)))); }
         }
     }
 
@@ -498,12 +497,7 @@ namespace VisualStudioStandIn
         /// <summary>The element at a one-based index.</summary>
         public object Item(object index)
         {
-            List<AutomationObject> items = _items();
-            int position = Convert.ToInt32(index);
-            AutomationObject item = position >= 1 && position <= items.Count ? items[position - 1] : null;
-            if (item == null)
-                throw Failure("There is no code element " + index);
-            return item;
+            return ItemAt(_items(), index);
         }
 
         public IEnumerator GetEnumerator()
@@ -529,7 +523,7 @@ namespace VisualStudioStandIn
 
         public CodeElements CodeElements
         {
-            get { return new CodeElements(this, () => _file.Nodes.Select(_file.ElementFor).Cast<AutomationObject>().ToList()); }
+            get { return new CodeElements(this, () => _file.Nodes.Select(SourceFile.ElementFor).Cast<AutomationObject>().ToList()); }
         }
     }
 
@@ -552,7 +546,11 @@ namespace VisualStudioStandIn
         /// <summary>The language of the project, from its project file's extension.</summary>
         public string Language
         {
-            get { return SourceFile.LanguageOf(_project.FullName.Replace("proj", string.Empty)); }
+            get
+            {
+                string extension = System.IO.Path.GetExtension(_project.FullName).ToLowerInvariant();
+                return SourceFile.LanguageOf(extension.StartsWith(".vc") ? ".cpp" : extension.Replace("proj", string.Empty));
+            }
         }
 
         public EnvDTE.DTE DTE
@@ -565,7 +563,7 @@ namespace VisualStudioStandIn
             get
             {
                 return new CodeElements(this, () => Merge(_project.ProjectItems.Items.Where(item => item.Source != null)
-                    .SelectMany(item => item.Source.Nodes.Select(item.Source.ElementFor))));
+                    .SelectMany(item => item.Source.Nodes.Select(SourceFile.ElementFor))));
             }
         }
 

@@ -86,10 +86,7 @@ namespace VisualStudioStandIn
         /// <summary>The project at a one-based index.</summary>
         public Project Item(object index)
         {
-            int position = Convert.ToInt32(index);
-            if (position < 1 || position > Items.Count)
-                throw Failure("There is no project " + index);
-            return Items[position - 1];
+            return ItemAt(Items, index);
         }
     }
 
@@ -165,10 +162,7 @@ namespace VisualStudioStandIn
         /// <summary>The item at a one-based index.</summary>
         public ProjectItem Item(object index)
         {
-            int position = Convert.ToInt32(index);
-            if (position < 1 || position > Items.Count)
-                throw Failure("There is no project item " + index);
-            return Items[position - 1];
+            return ItemAt(Items, index);
         }
 
         /// <summary>Adds an existing file to the project where it stands; a file the project has already fails.</summary>
