@@ -163,9 +163,12 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                         throw new VSException(VSErrorType.VSCouldNotAddProjectError, projectFile);
                 }
                 // This also runs after any other VSException and after a successful retry. It
-                // finds the project already in the solution, and it throws if the file is not
-                // found there.
-                proj = dte.Solution.FindProjectItem(projectFile).SubProject;
+                // finds the project already in the solution; when the file is not found there, the
+                // VSException goes on to the caller.
+                EnvDTE.ProjectItem projectItem = dte.Solution.FindProjectItem(projectFile);
+                if (projectItem == null)
+                    throw;
+                proj = projectItem.SubProject;
             }
             DebugStopMethod(methodName, start);
             return proj;

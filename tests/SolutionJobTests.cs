@@ -73,7 +73,7 @@ public class SolutionJobTests
     }
 
     [Fact]
-    public void AddProjectToSolutionAddsAProjectFileAndRefusesOneThatIsNot()
+    public void AddProjectToSolutionAddsAProjectFileAndRefusesOneThatIsNotOrIsMissing()
     {
         using Sample sample = new Sample();
         EnvDTE.Project project = sample.CodeGen.AddProjectToSolution(sample.Dte, sample.File("VB/Shapes.vbproj"));
@@ -83,6 +83,8 @@ public class SolutionJobTests
 
         VSException e = Assert.Throws<VSException>(() => sample.CodeGen.AddProjectToSolution(sample.Dte, sample.File("Other/Broken.csproj")));
         Assert.Equal(VSErrorType.VSCouldNotAddProjectError, e.ErrorCode);
+        e = Assert.Throws<VSException>(() => sample.CodeGen.AddProjectToSolution(sample.Dte, sample.File("Other/Missing.csproj")));
+        Assert.Equal(VSErrorType.VSProjectNotFoundError, e.ErrorCode);
     }
 
     [Fact]
