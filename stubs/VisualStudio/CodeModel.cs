@@ -343,7 +343,7 @@ namespace VisualStudioStandIn
                 return CppCode.AddMemberFunction(this, name, TypeText(type), Unwrap(position) as CodeElement, position, (string)location);
 
             CodeNode node = Node;
-            string newLine = NewLine;
+            string newLine = Buffer.NewLine;
             string indent = node.Indent + "    ";
             string text = indent + (access == vsCMAccess.vsCMAccessPublic ? "public " : string.Empty) + TypeText(type) + " " + name + "()" + newLine +
                 indent + "{" + newLine + indent + "}" + newLine;
@@ -417,11 +417,6 @@ namespace VisualStudioStandIn
                 node.Declaration.File.Buffer.Replace(node.Declaration.NameStart, node.Declaration.NameEnd, name);
             node = Node;
             Buffer.Replace(node.NameStart, node.NameEnd, name);
-        }
-
-        internal string NewLine
-        {
-            get { return Buffer.Text.Contains("\r\n") ? "\r\n" : "\n"; }
         }
 
         internal static string TypeText(object type)

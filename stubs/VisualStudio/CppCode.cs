@@ -86,7 +86,7 @@ namespace VisualStudioStandIn
         {
             CodeNode codeClass = classElement.Node;
             TextBuffer classBuffer = classElement.File.Buffer;
-            string newLine = classElement.NewLine;
+            string newLine = classBuffer.NewLine;
             string indent = codeClass.Indent + "\t";
             SourceFile definitionFile = classElement.File.Item.ContainingProject.ProjectItems.Items
                 .First(item => string.Equals(item.Path, Path.GetFullPath(location), StringComparison.OrdinalIgnoreCase)).Source;
@@ -107,7 +107,7 @@ namespace VisualStudioStandIn
             string text = definitionFile.Buffer.Text;
             int definitionOffset = text.Length;
             string before = text.EndsWith("\n") ? newLine : newLine + newLine;
-            string after2 = string.Empty;
+            string followingText = string.Empty;
             if (anchorDefinition != null)
             {
                 definitionOffset = definitionFile.Buffer.NextLineStart(anchorDefinition.End);
@@ -117,7 +117,7 @@ namespace VisualStudioStandIn
             {
                 definitionOffset = definitionFile.Buffer.LineStart(definitionFile.Buffer.LineOf(definitions.Min(definition => definition.Start)));
                 before = string.Empty;
-                after2 = newLine;
+                followingText = newLine;
             }
             else if (definitions.Count > 0)
             {
@@ -133,7 +133,7 @@ namespace VisualStudioStandIn
             if (inClass)
                 return classElement.File.ElementAt(vsCMElement.vsCMElementFunction, offset + label.Length + indent.Length);
 
-            definitionFile.Buffer.Insert(definitionOffset, before + type + " " + codeClass.FullName + "::" + name + "()" + newLine + "{" + newLine + "}" + newLine + after2, null);
+            definitionFile.Buffer.Insert(definitionOffset, before + type + " " + codeClass.FullName + "::" + name + "()" + newLine + "{" + newLine + "}" + newLine + followingText, null);
             return definitionFile.ElementAt(vsCMElement.vsCMElementFunction, definitionOffset + before.Length);
         }
 

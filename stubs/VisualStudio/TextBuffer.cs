@@ -70,6 +70,12 @@ namespace VisualStudioStandIn
             Changed();
         }
 
+        /// <summary>The file's line break: "\r\n" where it has one, else "\n".</summary>
+        public string NewLine
+        {
+            get { return Text.Contains("\r\n") ? "\r\n" : "\n"; }
+        }
+
         public int LineCount
         {
             get { return _lineStarts.Count; }
@@ -137,7 +143,7 @@ namespace VisualStudioStandIn
                     _workspace = new AdhocWorkspace();
                 // The new lines keep the file's line breaks.
                 Microsoft.CodeAnalysis.Options.OptionSet options = _workspace.Options.WithChangedOption(FormattingOptions.NewLine,
-                    Extension == ".cs" ? LanguageNames.CSharp : LanguageNames.VisualBasic, Text.Contains("\r\n") ? "\r\n" : "\n");
+                    Extension == ".cs" ? LanguageNames.CSharp : LanguageNames.VisualBasic, NewLine);
                 foreach (TextChange change in Formatter.GetFormattedTextChanges(tree.GetRoot(), span, _workspace, options).OrderByDescending(c => c.Span.Start))
                     Replace(change.Span.Start, change.Span.End, change.NewText);
                 return;
