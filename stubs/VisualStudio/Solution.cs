@@ -1,6 +1,8 @@
 // Stand-in of Visual Studio, not Visual Studio: the open solution, its projects and their items. A
 // solution is read from the Project lines of a .sln file, a project from the items its project file
-// lists (Compile, ClCompile, ClInclude); what is added later is kept in memory only.
+// lists (Compile, ClCompile, ClInclude) and, for an SDK-style C# or VB project (an Sdk attribute on its
+// root), from the .cs or .vb files under its folder, bin/ and obj/ left out; what is added later is kept
+// in memory only.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -93,6 +95,8 @@ namespace VisualStudioStandIn
     public class Project : AutomationObject
     {
         private static readonly string[] _itemKinds = { "Compile", "ClCompile", "ClInclude" };
+        /// <summary>The source files an SDK-style project holds by default, by project file extension.</summary>
+        private static readonly Dictionary<string, string> _sdkSourcePatterns = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { ".csproj", "*.cs" }, { ".vbproj", "*.vb" } };
         private CodeModel _codeModel;
 
         internal Project(DTE dte, string fullName)
@@ -110,8 +114,20 @@ namespace VisualStudioStandIn
                 throw Failure("The project file " + fullName + " cannot be read: " + e.Message);
             }
             string directory = System.IO.Path.GetDirectoryName(fullName);
-            foreach (XElement item in projectFile.Descendants().Where(element => _itemKinds.Contains(element.Name.LocalName) && element.Attribute("Include") != null))
-                ProjectItems.Items.Add(new ProjectItem(this, System.IO.Path.GetFullPath(System.IO.Path.Combine(directory, item.Attribute("Include").Value.Replace('\\', System.IO.Path.DirectorySeparatorChar)))));
+            List<string> paths = projectFile.Descendants().Where(element => _itemKinds.Contains(element.Name.LocalName) && element.Attribute("Include") != null)
+                .Select(item => System.IO.Path.GetFullPath(System.IO.Path.Combine(directory, item.Attribute("Include").Value.Replace('\\', System.IO.Path.DirectorySeparatorChar)))).ToList();
+            string pattern;
+            if (projectFile.Root.Attribute("Sdk") != null && _sdkSourcePatterns.TryGetValue(System.IO.Path.GetExtension(fullName), out pattern))
+                paths.AddRange(Directory.EnumerateFiles(directory, pattern, SearchOption.AllDirectories)
+                    .Where(path => !IsUnder(path, System.IO.Path.Combine(directory, "bin")) && !IsUnder(path, System.IO.Path.Combine(directory, "obj")))
+                    .OrderBy(path => path, StringComparer.Ordinal));
+            foreach (string path in paths.Distinct(StringComparer.OrdinalIgnoreCase))
+                ProjectItems.Items.Add(new ProjectItem(this, path));
+        }
+
+        private static bool IsUnder(string path, string directory)
+        {
+            return path.StartsWith(directory + System.IO.Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
 
         protected override Type InterfaceType
