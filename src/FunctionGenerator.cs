@@ -802,7 +802,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-			return this == (FunctionParameter)obj;
+			return this == obj as FunctionParameter;
 		}
 
 		/// <summary>
@@ -810,6 +810,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		/// </summary>
 		public static bool operator == (FunctionParameter functionParameter1, FunctionParameter functionParameter2)
 		{
+			if (ReferenceEquals(functionParameter1, functionParameter2))
+				return true;
+			if (ReferenceEquals(functionParameter1, null) || ReferenceEquals(functionParameter2, null))
+				return false;
 			if (functionParameter1.Name != functionParameter2.Name ||
 				functionParameter1.CodeRefType != functionParameter2.CodeRefType ||
 				functionParameter1.DefaultValue != functionParameter2.DefaultValue ||
@@ -829,7 +833,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			// Equal parameters have the same name, so they share this hash code.
+			return _name == null ? 0 : _name.GetHashCode();
 		}
 
 		/// <summary>
@@ -968,17 +973,23 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-			return this == (FunctionParameters)obj;
+			return this == obj as FunctionParameters;
 		}
 
 		/// <summary>
-		/// Compares items pairwise by index, up to the count of the left-hand collection.
+		/// Equal collections have the same count and equal items at each index.
 		/// </summary>
 		public static bool operator == (FunctionParameters functionParameters1, FunctionParameters functionParameters2)
 		{
+			if (ReferenceEquals(functionParameters1, functionParameters2))
+				return true;
+			if (ReferenceEquals(functionParameters1, null) || ReferenceEquals(functionParameters2, null))
+				return false;
+			if (functionParameters1.Count != functionParameters2.Count)
+				return false;
 			for (int count = 0; count < functionParameters1._parameters.Count; ++count)
 			{
-				if (!functionParameters1[count].Equals(functionParameters2[count]))
+				if (!Equals(functionParameters1[count], functionParameters2[count]))
 					return false;
 			}
 			return true;
@@ -991,7 +1002,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			// Equal collections have the same count.
+			return _parameters.Count;
 		}
 	} // class FunctionParameters
 
@@ -1079,7 +1091,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-			return this == (ImportStatement)obj;
+			return this == obj as ImportStatement;
 		}
 
 		/// <summary>
@@ -1088,6 +1100,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		/// </summary>
 		public static bool operator == (ImportStatement importStatement1, ImportStatement importStatement2)
 		{
+			if (ReferenceEquals(importStatement1, importStatement2))
+				return true;
+			if (ReferenceEquals(importStatement1, null) || ReferenceEquals(importStatement2, null))
+				return false;
 			if (importStatement1.ImportFile != importStatement2.ImportFile ||
 				importStatement1.Attributes != importStatement2.Attributes)
 				return false;
@@ -1102,7 +1118,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			// Equal statements have the same file, so they share this hash code.
+			return _importFile == null ? 0 : _importFile.GetHashCode();
 		}
 
 		/// <summary>
@@ -1247,17 +1264,23 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-			return this == (ImportStatements)obj;
+			return this == obj as ImportStatements;
 		}
 
 		/// <summary>
-		/// Compares items pairwise by index, up to the count of the left-hand collection.
+		/// Equal collections have the same count and equal items at each index.
 		/// </summary>
 		public static bool operator == (ImportStatements importStatements1, ImportStatements importStatements2)
 		{
+			if (ReferenceEquals(importStatements1, importStatements2))
+				return true;
+			if (ReferenceEquals(importStatements1, null) || ReferenceEquals(importStatements2, null))
+				return false;
+			if (importStatements1.Count != importStatements2.Count)
+				return false;
 			for (int count = 0; count < importStatements1._imports.Count; ++count)
 			{
-				if (!importStatements1[count].Equals(importStatements2[count]))
+				if (!Equals(importStatements1[count], importStatements2[count]))
 					return false;
 			}
 
@@ -1271,7 +1294,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			// Equal collections have the same count.
+			return _imports.Count;
 		}
 	} // class ImportStatements
 
@@ -1324,7 +1348,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-			return this == (IncludeStatement)obj;
+			return this == obj as IncludeStatement;
 		}
 
 		/// <summary>
@@ -1332,6 +1356,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		/// </summary>
 		public static bool operator == (IncludeStatement includeStatement1, IncludeStatement includeStatement2)
 		{
+			if (ReferenceEquals(includeStatement1, includeStatement2))
+				return true;
+			if (ReferenceEquals(includeStatement1, null) || ReferenceEquals(includeStatement2, null))
+				return false;
 			if (includeStatement1.Text != includeStatement2.Text)
 				return false;
 
@@ -1345,7 +1373,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode ();
+			// Equal statements have the same text, so they share this hash code.
+			return _text == null ? 0 : _text.GetHashCode();
 		}
 	} // class IncludeStatement
 

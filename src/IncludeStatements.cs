@@ -151,10 +151,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		/// <summary>Compare the current include statement list to the new include statement list</summary>
 		public override bool Equals(Object obj)
 		{
-			// Casts before comparing, so passing an object of another type throws instead of
-			// returning false; a null argument reaches the operator and yields false unless this
-			// is null too.
-			return this == (IncludeStatements)obj;
+			// Null or an object of another type reaches the operator as null and yields false.
+			return this == obj as IncludeStatements;
 		}
 
 		/// <summary>Compare one include list object to another(Equals)</summary>
@@ -173,8 +171,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			// statements in another order compare unequal.
 			for (int i =0; i < includeStatements1._includes.Count; i++)
 			{
-				// Calls Equals on the left element, which throws if that slot holds null.
-				if (!includeStatements1[i].Equals( includeStatements2[i] ))
+				// A null slot equals only a null slot.
+				if (!Equals(includeStatements1[i], includeStatements2[i]))
 					return false;
 			}
 			return true;
@@ -191,9 +189,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override int GetHashCode()
 		{
-			// Stays the reference-based hash, so two lists that compare equal can still hash
-			// differently and will not match as dictionary keys.
-			return base.GetHashCode ();
+			// Lists that compare equal have the same count, so they share this hash code.
+			return _includes.Count;
 		}
 
 		#endregion

@@ -31,18 +31,22 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-		    // The cast throws if obj is some other type, and a null obj reaches the == operator,
-		    // which then dereferences it.
-		    return this == (UsingStatement)obj;
+		    // Null or an object of another type reaches the == operator as null and compares
+		    // unequal.
+		    return this == obj as UsingStatement;
 		}
 
 
 	    /// <summary>
-	    /// Two statements are equal when their Text strings match ordinally. Both operands are
-	    /// dereferenced, so neither may be null.
+	    /// Two statements are equal when their Text strings match ordinally. A null operand equals
+	    /// only null.
 	    /// </summary>
 	    public static bool operator ==(UsingStatement usingStatement1, UsingStatement usingStatement2) 
 	    {
+            if (ReferenceEquals(usingStatement1, usingStatement2))
+                return true;
+            if (ReferenceEquals(usingStatement1, null) || ReferenceEquals(usingStatement2, null))
+                return false;
             if (usingStatement1.Text != usingStatement2.Text) 
             {
 	            return false;

@@ -104,22 +104,26 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
 		public override bool Equals(object obj)
 		{
-            return this == (UsingStatements)obj;
+            return this == obj as UsingStatements;
 		}
 
 	    /// <summary>
-	    /// Equality is by order: the same statements in a different order compare unequal. Neither
-	    /// side may be null, and each element's Equals throws if it is null.
+	    /// Equality is by order: the same statements in a different order compare unequal. A null
+	    /// side, or a null element, equals only null.
 	    /// </summary>
 	    public static bool operator ==(UsingStatements usingStatements1, UsingStatements usingStatements2)
 	    {
+	        if (ReferenceEquals(usingStatements1, usingStatements2))
+	            return true;
+	        if (ReferenceEquals(usingStatements1, null) || ReferenceEquals(usingStatements2, null))
+	            return false;
 	        if (usingStatements1._usings.Count != usingStatements2._usings.Count)
 	        {
 	            return false;
 	        }
 	        for (int usingStatementCount = 0; usingStatementCount < usingStatements1._usings.Count; usingStatementCount++)
 	        {
-	            if (!usingStatements1[usingStatementCount].Equals(usingStatements2[usingStatementCount])) 
+	            if (!Equals(usingStatements1[usingStatementCount], usingStatements2[usingStatementCount])) 
 	            {
 	                return false;
 	            }
