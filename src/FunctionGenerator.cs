@@ -853,14 +853,15 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			foreach (Match m in mc)
 			{
 				// The keyword must be followed by exactly one space to be dropped. Any text
-				// between the previous match and the keyword is kept.
+				// between the previous match and this one is kept, before a keyword or any other
+				// word.
 				if (m.Value == "struct " || m.Value == "class " || m.Value == "enum ")
 				{
 					returnString = returnString + type.Substring(i,m.Index - i);
 				}
 				else
 				{
-					returnString += m.Value;
+					returnString += type.Substring(i, m.Index + m.Length - i);
 				}
 				// i marks where the consumed input ends, so the tail after the last match is
 				// appended once below.

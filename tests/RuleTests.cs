@@ -59,6 +59,7 @@ public class RuleTests
         Assert.Equal("struct Foo *", parameter.VCTypeString);
         Assert.Equal("const Color", new FunctionParameter("c", "const enum Color").TypeString);
         Assert.Equal("structure", new FunctionParameter("s", "structure").TypeString);
+        Assert.Equal("geo::Point const *", new FunctionParameter("p", "struct geo::Point const *").TypeString);
     }
 
     [Fact]
