@@ -252,8 +252,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 }
                 functionString.Append(functionParameter.Name + " As " + 
                                      functionParameter.TypeString);
-                // Array brackets are added to parameters only for functions, never for subs.
-                if (!function.IsVBSub && functionParameter.CodeRefType != null) 
+                // Array brackets are added to the parameters of functions and subs alike.
+                if (functionParameter.CodeRefType != null) 
                 {
                     if (functionParameter.CodeRefType.TypeKind == EnvDTE.vsCMTypeRef.vsCMTypeRefArray) 
                     {
@@ -318,6 +318,9 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         protected bool CompareTypes(EnvDTE.CodeTypeRef codeFuncTypeRef, EnvDTE.CodeTypeRef funcDescTypeRef, 
                                 string funcDescTypeStr, bool isArray)
         {
+            // Reflection writes nested types as Outer+Inner, while the code model writes
+            // Outer.Inner.
+            funcDescTypeStr = funcDescTypeStr.Replace('+', '.');
             if (isArray)
             {
                 // Array-ness must match on both sides before names are compared.
@@ -326,18 +329,16 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     return false;
                 }
 
-                //Compare C# variable type with FDTypeRef variable type
-                if ((funcDescTypeStr != codeFuncTypeRef.AsString) &&
-                   (funcDescTypeStr != codeFuncTypeRef.AsFullName))
+                //Compare C# variable type with FDTypeRef variable type: the descriptor names the
+                // element type, which GetFunctionText writes before "()".
+                if ((funcDescTypeStr != codeFuncTypeRef.ElementType.AsString) &&
+                   (funcDescTypeStr != codeFuncTypeRef.ElementType.AsFullName))
                 {
                     return false;
                 }
             }
             else
             {
-                // Reflection writes nested types as Outer+Inner, while the code model writes
-                // Outer.Inner. The replace is done only for non-array types.
-                funcDescTypeStr = funcDescTypeStr.Replace('+', '.');
                 if (codeFuncTypeRef.TypeKind == EnvDTE.vsCMTypeRef.vsCMTypeRefArray)
                 {
                     return false;

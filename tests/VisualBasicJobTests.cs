@@ -32,4 +32,17 @@ public class VisualBasicJobTests : FunctionJobTests
         Assert.Equal("\r\n        " + BodyLine + "\r\n    ", template.Body);
         Assert.Equal("System.Text", template.UsingStatements[0].Text);
     }
+
+    [Fact]
+    public void InsertFunctionWritesTheArrayParametersOfASubAndFindsThemByReflectionNames()
+    {
+        using Sample sample = new Sample();
+        EnvDTE.Project project = sample.Project(ProjectFile);
+        FunctionDescriptor fill = new FunctionDescriptor(sample.CodeGen.ReadCodeTemplate(sample.Dte, sample.File("templates/Fill.vb"), sample.Root), "Fill", ClassName);
+        sample.CodeGen.InsertFunction(sample.Dte, fill, project, sample.Source(project, SourceFile), InsertFunctionOption.InsertNewFunction, "");
+        Assert.Contains("Public Sub Fill(ByVal folders As System.Environment.SpecialFolder())", sample.Text(SourceFile));
+        fill.Parameters[0].TypeString = "System.Environment+SpecialFolder";
+        EnvDTE.ProjectItem source;
+        Assert.True(sample.CodeGen.DoesFunctionExist(sample.Dte, project, fill, out source));
+    }
 }
