@@ -546,10 +546,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             bool checkReturnType, bool cSharpDistinguishOutAndRef)
         {
             string newFunctionname = string.Empty;
-            int iter;
+            System.Numerics.BigInteger iter;
             bool exists = true;
-            // RightToLeft with a greedy first group captures only the last digit. "Step12" gives
-            // the prefix "Step1" and the number 2, so the next tries are Step12, Step13 and so on.
+            // RightToLeft takes all the trailing digits as the number. "Step12" gives the prefix
+            // "Step" and the number 12, so the next tries are Step12, Step13 and so on.
             Regex regEng = new Regex("(.*)([0-9]+)", RegexOptions.RightToLeft);
             System.Text.RegularExpressions.Match matchEng = regEng.Match(function.Name);
             string unnumberedProposedFunctionName;
@@ -558,9 +558,9 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             {
                 unnumberedProposedFunctionName = matchEng.Groups[1].Value;
                 numberAsString = matchEng.Groups[2].Value;
-                // Int16 limits this digit to its range. A name without a trailing digit starts at
+                // The number may be of any length. A name without a trailing digit starts at
                 // 1, so "Step" is tried as "Step1" and the bare name is never tried.
-                iter = Convert.ToInt16(numberAsString);
+                iter = System.Numerics.BigInteger.Parse(numberAsString);
             }
             else
             {
