@@ -223,16 +223,17 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
         public bool OpenSolutionFromPreviousVersion(EnvDTE._DTE dte, string solutionFile)
         {
+            bool? windowHidden = null;
             try
             {
                 // The window is made visible because opening or upgrading a project can show
-                // dialogs that need a visible owner. The earlier state is restored afterwards.
-                bool windowHidden = dte.MainWindow.Visible;
+                // dialogs that need a visible owner. The earlier state is restored afterwards,
+                // after a failure too.
+                windowHidden = dte.MainWindow.Visible;
                 dte.MainWindow.Visible = true;
                 object ss = GetService(dte, typeof(IVsSolution));
                 IVsSolution solution = ss as IVsSolution;
                 int hr = solution.OpenSolutionFile(0, solutionFile);
-                dte.MainWindow.Visible = windowHidden;
                 // Any HRESULT other than S_OK, including S_FALSE, counts as failure. Exceptions
                 // are also turned into false.
                 return hr == 0;
@@ -241,12 +242,18 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             {
                 return false;
             }
+            finally
+            {
+                if (windowHidden.HasValue)
+                    dte.MainWindow.Visible = windowHidden.Value;
+            }
         }
         public bool OpenProjectFromPreviousVersion(EnvDTE._DTE dte, string projectFile)
         {
+            bool? windowHidden = null;
             try
             {
-                bool windowHidden = dte.MainWindow.Visible;
+                windowHidden = dte.MainWindow.Visible;
                 dte.MainWindow.Visible = true;
                 object ss = GetService(dte, typeof(IVsSolution));
                 IVsSolution solution = ss as IVsSolution;
@@ -264,12 +271,16 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     // through the out pointer is released here to keep the count balanced.
                     Marshal.Release(pUnk);
                 }
-                dte.MainWindow.Visible = windowHidden;
                 return hr == 0;
             }
             catch (System.Exception)
             {
                 return false;
+            }
+            finally
+            {
+                if (windowHidden.HasValue)
+                    dte.MainWindow.Visible = windowHidden.Value;
             }
         }
         #endregion

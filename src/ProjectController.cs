@@ -89,12 +89,20 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			// to be presented to the user and force them to test file existence every time they pass in a path they're unsure about.
 			try
 			{
-				// FileInfo throws ArgumentException for an empty or malformed path; that case is
-				// caught and reported as not existing, while other exceptions still propagate.
+				// FileInfo throws ArgumentException for an empty or malformed path,
+				// NotSupportedException for a path of an unsupported format and PathTooLongException
+				// for a path that is too long; these are reported as not existing, while other
+				// exceptions still propagate.
 				FileInfo myFile = new FileInfo(fileName);
 				return myFile.Exists;
 			}
 			catch (ArgumentException)
+			{
+			}
+			catch (NotSupportedException)
+			{
+			}
+			catch (PathTooLongException)
 			{
 			}
 			return false;
