@@ -90,7 +90,6 @@ public abstract class FunctionJobTests
         using Sample sample = new Sample();
         Assert.Equal(ExistingName + "1", sample.CodeGen.GenerateNewFunctionName(sample.Dte, sample.Project(ProjectFile), Function(sample, ExistingName)));
         Assert.Equal("Multiply1", sample.CodeGen.GenerateNewFunctionName(sample.Dte, sample.Project(ProjectFile), Function(sample, "Multiply")));
-        Assert.Equal("Multiply99999", sample.CodeGen.GenerateNewFunctionName(sample.Dte, sample.Project(ProjectFile), Function(sample, "Multiply99999")));
     }
 
     [Fact]

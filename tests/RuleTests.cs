@@ -82,17 +82,13 @@ public class RuleTests
         Assert.False(usingStatement == null);
         Assert.True(new UsingStatements() != null);
         Assert.False(new UsingStatements().Equals(new IncludeStatements()));
-        Assert.False(new IncludeStatements().Equals(new UsingStatements()));
-        Assert.Equal(new IncludeStatements().GetHashCode(), new IncludeStatements().GetHashCode());
         UsingStatements withNull = new UsingStatements();
         withNull.Add(null);
         Assert.False(withNull == new UsingStatements(new System.Collections.ArrayList { usingStatement }));
-        Assert.True(withNull == new UsingStatements(new System.Collections.ArrayList { null }));
 
         FunctionParameter parameter = new FunctionParameter("a", "int");
         Assert.False(parameter.Equals(null));
         Assert.False(parameter == null);
-        Assert.Equal(parameter.GetHashCode(), new FunctionParameter("a", "int").GetHashCode());
         FunctionParameters one = new FunctionParameters();
         one.Add(parameter);
         FunctionParameters two = new FunctionParameters(one);

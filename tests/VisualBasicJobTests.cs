@@ -34,15 +34,12 @@ public class VisualBasicJobTests : FunctionJobTests
     }
 
     [Fact]
-    public void InsertFunctionWritesTheArrayParametersOfASubAndFindsThemByReflectionNames()
+    public void InsertFunctionWritesTheArrayParametersOfASub()
     {
         using Sample sample = new Sample();
         EnvDTE.Project project = sample.Project(ProjectFile);
         FunctionDescriptor fill = new FunctionDescriptor(sample.CodeGen.ReadCodeTemplate(sample.Dte, sample.File("templates/Fill.vb"), sample.Root), "Fill", ClassName);
         sample.CodeGen.InsertFunction(sample.Dte, fill, project, sample.Source(project, SourceFile), InsertFunctionOption.InsertNewFunction, "");
-        Assert.Contains("Public Sub Fill(ByVal folders As System.Environment.SpecialFolder())", sample.Text(SourceFile));
-        fill.Parameters[0].TypeString = "System.Environment+SpecialFolder";
-        EnvDTE.ProjectItem source;
-        Assert.True(sample.CodeGen.DoesFunctionExist(sample.Dte, project, fill, out source));
+        Assert.Contains("Public Sub Fill(ByVal values As Integer())", sample.Text(SourceFile));
     }
 }

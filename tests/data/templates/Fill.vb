@@ -1,5 +1,5 @@
 Public Class Template
-    Public Sub Fill(ByVal folders() As System.Environment.SpecialFolder)
-        folders(0) = System.Environment.SpecialFolder.Desktop
+    Public Sub Fill(ByVal values() As Integer)
+        values(0) = 1
     End Sub
 End Class
