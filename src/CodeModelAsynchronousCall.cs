@@ -221,7 +221,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			{
 				// The code model type is found at run time, and Synchronize is invoked by
 				// reflection. This avoids a compile-time reference to the VC code model assembly.
-				Type vcCodeModelType =(VCCodeGenerator.GetVCCodeModelType(_codeModel));
+				Type vcCodeModelType = VCCodeGenerator.GetVCCodeModelType(_codeModel);
 				// Models that are not VC code models are skipped without error, so VCSynchronize
 				// does nothing for other languages.
 				if (vcCodeModelType.IsInstanceOfType(_codeModel))

@@ -1135,7 +1135,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			MatchCollection mc = r.Matches(importText);
 			if (mc.Count > 0)
 			{
-				Match m = (Match)mc[0];
+				Match m = mc[0];
 				file = m.Value;
 			}
 
@@ -1158,7 +1158,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			MatchCollection mc = r.Matches(importText);
 			if (mc.Count > 0)
 			{
-				Match m = (Match)mc[0];
+				Match m = mc[0];
 				attributes = importText.Substring(m.Index + m.Length);
 			}
 

@@ -257,10 +257,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 				EnvDTE.Document document = _projectItem.Document;
 				// We're trying to modify the document, so it has to be open.
 				if (document == null)
-					throw new VSException(VSErrorType.VSCouldNotEditFileError, _projectItem.get_FileNames((short)1));
+					throw new VSException(VSErrorType.VSCouldNotEditFileError, _projectItem.get_FileNames(1));
 
 				// Get the source file document
-				_textDocument = (document.Object(StringConstants.DTETextDocument) as EnvDTE.TextDocument);
+				_textDocument = document.Object(StringConstants.DTETextDocument) as EnvDTE.TextDocument;
 			}
 			#endregion
 		}
