@@ -13,16 +13,16 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 	{
 		/// <summary>
 		/// Edit points at the start of each added parameter. They pair by index with
-		/// sParameterModifiers and are consumed by MoveCursor.
+		/// _parameterModifiers and are consumed by MoveCursor.
 		/// </summary>
-		private System.Collections.Generic.List<EnvDTE.EditPoint> sParameterEditPoints;
-		private System.Collections.Generic.List<string> sParameterModifiers;
+		private System.Collections.Generic.List<EnvDTE.EditPoint> _parameterEditPoints;
+		private System.Collections.Generic.List<string> _parameterModifiers;
 
 		public CSCodeGenerator(EnvDTE._DTE dte)
 			: base(dte)
 		{
-			sParameterEditPoints = new System.Collections.Generic.List<EnvDTE.EditPoint>();
-			sParameterModifiers = new System.Collections.Generic.List<string>();
+			_parameterEditPoints = new System.Collections.Generic.List<EnvDTE.EditPoint>();
+			_parameterModifiers = new System.Collections.Generic.List<string>();
 		}
 
 		#region Hook code
@@ -49,15 +49,15 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			FunctionParameters parameters = function.Parameters;
 			
 			// The lists are rebuilt per function, because MoveCursor sets them to null after use.
-			sParameterEditPoints = new System.Collections.Generic.List<EnvDTE.EditPoint>();
-			sParameterModifiers = new System.Collections.Generic.List<string>();
+			_parameterEditPoints = new System.Collections.Generic.List<EnvDTE.EditPoint>();
+			_parameterModifiers = new System.Collections.Generic.List<string>();
 
 			for (int i = 0; i < parameters.Count; i ++)
 			{
 				// Parameters are added without their out/ref/params keyword. The keyword is
 				// inserted later at the saved edit point, in MoveCursor.
-				sParameterEditPoints.Add(AddParameter(createdFunction, parameters[i]));
-				sParameterModifiers.Add(parameters[i].Modifier);
+				_parameterEditPoints.Add(AddParameter(createdFunction, parameters[i]));
+				_parameterModifiers.Add(parameters[i].Modifier);
 			}
 
 			// Update the body of the function and change the parameter names
@@ -80,14 +80,14 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			// Inserts each saved modifier at its parameter's start, for example "out " before "int
 			// x". This requires both lists to have the same length and to be non-null, so it must
 			// follow AddFunction.
-			for (int i = 0; i < sParameterModifiers.Count; i ++)
+			for (int i = 0; i < _parameterModifiers.Count; i ++)
 				EditPointAsynchronousCall.Insert(
-					sParameterEditPoints[i],
-					sParameterModifiers[i]);
+					_parameterEditPoints[i],
+					_parameterModifiers[i]);
 
 			// clear the list
-			sParameterEditPoints = null;
-			sParameterModifiers = null;
+			_parameterEditPoints = null;
+			_parameterModifiers = null;
 		}
 		
 		protected override CodeFunction ReplaceFunction(
@@ -214,17 +214,17 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			{
 				// Compare the CodeTypeRef's
 				string codeFuncTypeStr = codeFuncTypeRef.AsString;
-				string funcDescTypeStr2 = funcDescTypeRef.AsString;
+				string funcDescTypeRefStr = funcDescTypeRef.AsString;
 			
 				// Strip off any out or ref modifiers
-				codeFuncTypeStr  = RemoveParamModifiers(codeFuncTypeStr);
-				funcDescTypeStr2 = RemoveParamModifiers(funcDescTypeStr2);
+				codeFuncTypeStr = RemoveParamModifiers(codeFuncTypeStr);
+				funcDescTypeRefStr = RemoveParamModifiers(funcDescTypeRefStr);
 
 				// Only a leading "String" word is lowered to "string", to match the code model's
 				// keyword spelling.
-				funcDescTypeStr2 = StringTypeToLower(funcDescTypeStr2);
+				funcDescTypeRefStr = StringTypeToLower(funcDescTypeRefStr);
 			
-				if (!CompareDotNetTypeStrings(funcDescTypeStr2, codeFuncTypeStr))
+				if (!CompareDotNetTypeStrings(funcDescTypeRefStr, codeFuncTypeStr))
 					return false;
 			}
 			return true;

@@ -223,13 +223,13 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
         public bool OpenSolutionFromPreviousVersion(EnvDTE._DTE dte, string solutionFile)
         {
-            bool? windowHidden = null;
+            bool? windowVisible = null;
             try
             {
                 // The window is made visible because opening or upgrading a project can show
                 // dialogs that need a visible owner. The earlier state is restored afterwards,
                 // after a failure too.
-                windowHidden = dte.MainWindow.Visible;
+                windowVisible = dte.MainWindow.Visible;
                 dte.MainWindow.Visible = true;
                 object ss = GetService(dte, typeof(IVsSolution));
                 IVsSolution solution = ss as IVsSolution;
@@ -244,16 +244,16 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             }
             finally
             {
-                if (windowHidden.HasValue)
-                    dte.MainWindow.Visible = windowHidden.Value;
+                if (windowVisible.HasValue)
+                    dte.MainWindow.Visible = windowVisible.Value;
             }
         }
         public bool OpenProjectFromPreviousVersion(EnvDTE._DTE dte, string projectFile)
         {
-            bool? windowHidden = null;
+            bool? windowVisible = null;
             try
             {
-                windowHidden = dte.MainWindow.Visible;
+                windowVisible = dte.MainWindow.Visible;
                 dte.MainWindow.Visible = true;
                 object ss = GetService(dte, typeof(IVsSolution));
                 IVsSolution solution = ss as IVsSolution;
@@ -279,8 +279,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             }
             finally
             {
-                if (windowHidden.HasValue)
-                    dte.MainWindow.Visible = windowHidden.Value;
+                if (windowVisible.HasValue)
+                    dte.MainWindow.Visible = windowVisible.Value;
             }
         }
         #endregion

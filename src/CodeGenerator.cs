@@ -275,8 +275,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             // cursor then lands on the first non-blank text of the body.
             TextDocumentAsynchronousCall.SelectionMoveToPoint(doc, startPoint, false);
 
-            TextPoint pt2 = CodeFunctionAsynchronousCall.GetStartPoint(func, vsCMPart.vsCMPartBody);
-            TextDocumentAsynchronousCall.SelectionMoveToPoint(doc, pt2, false);
+            TextPoint bodyStartPoint = CodeFunctionAsynchronousCall.GetStartPoint(func, vsCMPart.vsCMPartBody);
+            TextDocumentAsynchronousCall.SelectionMoveToPoint(doc, bodyStartPoint, false);
             TextDocumentAsynchronousCall.SelectionStartOfLine(doc, vsStartOfLineOptions.vsStartOfLineOptionsFirstText, false);
         }
 
@@ -391,10 +391,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 vsCMElement element = c.Kind;
                 if (element == vsCMElement.vsCMElementFunction)
                 {
-                    CodeClass c2 = ce.Parent as CodeClass;
+                    CodeClass parentClass = ce.Parent as CodeClass;
                     CodeFunction cf = c as CodeFunction;
                     string cName = string.Empty;
-                    if (c2 == null)
+                    if (parentClass == null)
                     {
                         if (function.Language == FunctionLanguage.LanguageC)
                         {
@@ -405,7 +405,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     }
                     else
                     {
-                        cName = c2.FullName;
+                        cName = parentClass.FullName;
                     }
                     if (ValidatePrototype(cName, cf, function, codeModel, checkReturnType, cSharpDistinguishOutAndRef))
                     {
@@ -545,19 +545,19 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         protected string GenerateFunctionNameFromCodeElements(CodeElements codeElements, CodeModel codeModel, FunctionDescriptor function,
             bool checkReturnType, bool cSharpDistinguishOutAndRef)
         {
-            string newFunctionname = string.Empty;
+            string newFunctionName = string.Empty;
             System.Numerics.BigInteger iter;
             bool exists = true;
             // RightToLeft takes all the trailing digits as the number. "Step12" gives the prefix
             // "Step" and the number 12, so the next tries are Step12, Step13 and so on.
-            Regex regEng = new Regex("(.*)([0-9]+)", RegexOptions.RightToLeft);
-            System.Text.RegularExpressions.Match matchEng = regEng.Match(function.Name);
+            Regex numberRegex = new Regex("(.*)([0-9]+)", RegexOptions.RightToLeft);
+            System.Text.RegularExpressions.Match numberMatch = numberRegex.Match(function.Name);
             string unnumberedProposedFunctionName;
             string numberAsString;
-            if (matchEng.Success == true)
+            if (numberMatch.Success == true)
             {
-                unnumberedProposedFunctionName = matchEng.Groups[1].Value;
-                numberAsString = matchEng.Groups[2].Value;
+                unnumberedProposedFunctionName = numberMatch.Groups[1].Value;
+                numberAsString = numberMatch.Groups[2].Value;
                 // The number may be of any length. A name without a trailing digit starts at
                 // 1, so "Step" is tried as "Step1" and the bare name is never tried.
                 iter = System.Numerics.BigInteger.Parse(numberAsString);
@@ -569,15 +569,15 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             }
             while (exists)
             {
-                newFunctionname = unnumberedProposedFunctionName + iter.ToString();
+                newFunctionName = unnumberedProposedFunctionName + iter.ToString();
                 //Check Name
                 FunctionDescriptor descriptor = new FunctionDescriptor(function);
-                descriptor.Name = newFunctionname;
+                descriptor.Name = newFunctionName;
                 CodeFunction func = null;
                 exists = DoesFunctionExistInCodeElements(codeElements, codeModel, descriptor, checkReturnType, cSharpDistinguishOutAndRef, out func);
                 iter++;
             }
-            return newFunctionname;
+            return newFunctionName;
         }
 
         protected void AddTextToEndOfFile(TextDocument doc, string text, bool format)
@@ -621,8 +621,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 System.Text.RegularExpressions.Match match = regEx.Match(line);
                 if (match.Success)
                 {
-                    UsingStatement usingState = new UsingStatement(match.Groups[1].Value.Trim());
-                    usingStatements.Add(usingState);
+                    UsingStatement usingStatement = new UsingStatement(match.Groups[1].Value.Trim());
+                    usingStatements.Add(usingStatement);
                     insertLine = currentLine;
                 }
                 else if (line.Trim() != string.Empty && language != FunctionLanguage.LanguageVB)  // no empty lines allowed any place but at the top for TestStand sections(not C).

@@ -669,7 +669,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		private string _vcTypeString;
 		private bool _isArray;
 		private string _modifier;
-		private const string _regex = "[_a-zA-Z][0-9_a-zA-Z]+[\\s]+";
+		private const string _wordRegex = "[_a-zA-Z][0-9_a-zA-Z]+[\\s]+";
 
 		/// <summary>
 		/// Setting null keeps the previous TypeString instead of clearing it.
@@ -847,7 +847,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		private string RemoveCppPrefixes(string type)
 		{
 			string returnString = string.Empty;
-			Regex r = new Regex(_regex);
+			Regex r = new Regex(_wordRegex);
 			MatchCollection mc = r.Matches(type);
 			int i = 0;
 			foreach (Match m in mc)

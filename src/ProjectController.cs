@@ -93,8 +93,8 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 				// NotSupportedException for a path of an unsupported format and PathTooLongException
 				// for a path that is too long; these are reported as not existing, while other
 				// exceptions still propagate.
-				FileInfo myFile = new FileInfo(fileName);
-				return myFile.Exists;
+				FileInfo fileInfo = new FileInfo(fileName);
+				return fileInfo.Exists;
 			}
 			catch (ArgumentException)
 			{
@@ -356,7 +356,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		protected EnvDTE.ProjectItem DoesSourceExistInProjectItems(EnvDTE.ProjectItems projectItems,
 			string sourceFile)
 		{
-			EnvDTE.ProjectItem function = null;
+			EnvDTE.ProjectItem foundItem = null;
 
 			if (!DoesFileExist(sourceFile))
 				throw new VSException(NationalInstruments.Internal.VSCodeGeneration.VSErrorType.VSSourceNotFoundError, sourceFile);
@@ -364,7 +364,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			// Check each project item, and see if it's at least tangentially targeted at our source file
 			long count = ProjectItemsAsynchronousCall.GetCount(projectItems);
 			// Stops as soon as a match is found in this level or in a sub-level.
-			for (int index = 1; index <= count && function == null; index++)
+			for (int index = 1; index <= count && foundItem == null; index++)
 			{
 				try
 				{
@@ -382,16 +382,16 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 					if (ProjectItemsAsynchronousCall.GetCount(currentSubItems) > 0)
 					{
 						// Recursively check the sub item's project items for the source file
-						function = DoesSourceExistInProjectItems(currentSubItems, sourceFile);
-						if (function != null)
-							return function;
+						foundItem = DoesSourceExistInProjectItems(currentSubItems, sourceFile);
+						if (foundItem != null)
+							return foundItem;
 					}
 				}
 				catch (Exception)
 				{
 				}
 			}
-			return function;
+			return foundItem;
 		}
 
 		/// <summary>Routine for opening sources in VS using the ProjectController from other objects that need to open sources after they are already added.</summary>
