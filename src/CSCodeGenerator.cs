@@ -136,8 +136,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 				return false;
 
 			// Check to see if the modifier matches
-			string codeModifierText = string.Empty;
-			codeModifierText = EditPointAsynchronousCall.GetText(
+			string codeModifierText = EditPointAsynchronousCall.GetText(
 				codeParameter.StartPoint.CreateEditPoint(),
 				codeParameter.EndPoint);
 
@@ -320,15 +319,13 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			// ".
 			string paramTypeString = RemoveParamModifiers(parameter.TypeString.Trim());
 
-			CodeParameter p = CodeFunctionAsynchronousCall.AddParameter(
+			CodeParameter codeParameter = CodeFunctionAsynchronousCall.AddParameter(
 				function, 
 				parameter.Name,
 				paramTypeString, 
 				-1);
 
-			EditPoint ep = EditPointAsynchronousCall.TextPointCreateEditPoint(p.StartPoint);
-
-			return ep;
+			return EditPointAsynchronousCall.TextPointCreateEditPoint(codeParameter.StartPoint);
 		}
 
 		protected void AddFunctionBody(

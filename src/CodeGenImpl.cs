@@ -84,7 +84,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         {
             // A new ProjectController constructed with false only looks the project up.
             // VSProjectNotFoundError becomes a false result, and every other error is rethrown.
-            bool retVal = true;
             const string methodName = "DoesProjectExistInSolution";
             DateTime start = DebugStartMethod(methodName);
             project = null;
@@ -107,7 +106,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             }
             project = projectController.Project;
             DebugStopMethod(methodName, start);
-            return retVal;
+            return true;
         }
 
         public void CheckDTEProjects(EnvDTE._DTE dte, string projectFile, out bool emptyDTE, out bool projectDTE, ref EnvDTE.Project project)
@@ -209,8 +208,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         /// </summary>
         private DateTime DebugStartMethod(string methodName)
         {
-            DateTime start = DateTime.Now;
-            return start;
+            return DateTime.Now;
         }
         private void DebugStopMethod(string methodName, DateTime startTime)
         {
@@ -231,8 +229,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 // after a failure too.
                 windowVisible = dte.MainWindow.Visible;
                 dte.MainWindow.Visible = true;
-                object ss = GetService(dte, typeof(IVsSolution));
-                IVsSolution solution = ss as IVsSolution;
+                IVsSolution solution = GetService(dte, typeof(IVsSolution)) as IVsSolution;
                 int hr = solution.OpenSolutionFile(0, solutionFile);
                 // Any HRESULT other than S_OK, including S_FALSE, counts as failure. Exceptions
                 // are also turned into false.
@@ -255,8 +252,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             {
                 windowVisible = dte.MainWindow.Visible;
                 dte.MainWindow.Visible = true;
-                object ss = GetService(dte, typeof(IVsSolution));
-                IVsSolution solution = ss as IVsSolution;
+                IVsSolution solution = GetService(dte, typeof(IVsSolution)) as IVsSolution;
                 Guid empty = Guid.Empty;
                 Guid id = Guid.NewGuid();
                 IntPtr pUnk;
@@ -266,7 +262,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                   (uint)__VSCREATEPROJFLAGS.CPF_OPENFILE, ref id, out pUnk);
                 if (hr == 0 && pUnk != IntPtr.Zero)
                 {
-                    ss = Marshal.GetObjectForIUnknown(pUnk);
+                    Marshal.GetObjectForIUnknown(pUnk);
                     // GetObjectForIUnknown holds its own reference, so the reference returned
                     // through the out pointer is released here to keep the count balanced.
                     Marshal.Release(pUnk);

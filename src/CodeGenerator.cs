@@ -282,10 +282,9 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
         protected CodeFunction GetFunction(FunctionDescriptor function, CodeElements codeElements, CodeModel codeModel, InsertFunctionOption insertOption, out CodeElement insertElement, bool checkReturnType, bool cSharpDistinguishOutAndRef)
         {
-            CodeFunction func = null;
             // insertElement is set even when no match is found. For InsertAbove it then holds the
             // last element scanned.
-            func = GetFunctionElement(codeElements, function, codeModel, insertOption, out insertElement, checkReturnType, cSharpDistinguishOutAndRef);
+            CodeFunction func = GetFunctionElement(codeElements, function, codeModel, insertOption, out insertElement, checkReturnType, cSharpDistinguishOutAndRef);
             if (func == null)
             {
                 throw new VSException(VSErrorType.VSFunctionNotFoundError, function.Name);
@@ -299,8 +298,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         }
         protected CodeClass GetClass(string className, CodeElements ce)
         {
-            CodeClass cls = null;
-            cls = GetClassElement(ce, className);
+            CodeClass cls = GetClassElement(ce, className);
             if (cls == null)
             {
                 throw new VSException(VSErrorType.VSClassNotFoundError, className);
@@ -328,7 +326,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         }
         protected CodeClass GetClassElement(CodeElements ce, string className)
         {
-            CodeClass classObj = null;
             // Depth-first search that returns the first class whose short or full name matches.
             // Nested namespaces are entered only for C# and VB, one dotted segment at a time.
             foreach (CodeElement e in ce)
@@ -380,11 +377,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     }
                 }
             }
-            return classObj;
+            return null;
         }
         protected CodeFunction GetFunctionElement(CodeElements ce, FunctionDescriptor function, CodeModel codeModel, InsertFunctionOption insertOption, out CodeElement insertElement, bool checkReturnType, bool cSharpDistinguishOutAndRef)
         {
-            CodeFunction foundFunc = null;
             insertElement = null;
             foreach (CodeElement c in ce)
             {
@@ -426,7 +422,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     insertElement = c;
                 }
             }
-            return foundFunc;
+            return null;
         }
 
         /// <summary>
@@ -446,7 +442,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         }
         protected bool ValidatePrototype(string className, CodeFunction func, FunctionDescriptor tsFunc, CodeModel codeModel, bool checkReturnType, bool cSharpDistinguishOutAndRef)
         {
-            bool match = true;
             if (tsFunc == null)
             {
                 return false;
@@ -476,7 +471,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 if (!CompareParameterType(codeModel, param, fp, cSharpDistinguishOutAndRef))
                     return false;
             }
-            return match;
+            return true;
         }
 
         /// <summary>
@@ -487,7 +482,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         /// <returns></returns>
         protected bool DoesFunctionNameExist(CodeElements codeElements, string functionName)
         {
-            bool exists = false;
             foreach (CodeElement c in codeElements)
             {
                 vsCMElement element = c.Kind;
@@ -501,7 +495,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     }
                 }
             }
-            return exists;
+            return false;
         }
 
         /// <summary>
@@ -674,7 +668,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 
         protected bool DoesUsingStatementExist(UsingStatements existingUsingStatements, UsingStatement usingStatement, FunctionLanguage language)
         {
-            bool exists = false;
             foreach (UsingStatement existingStatement in existingUsingStatements)
             {
                 string newUsing = StringConstants.RemoveComments(StringConstants.RemoveExtraWhitespace(usingStatement.Text), language);
@@ -684,7 +677,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     return true;
                 }
             }
-            return exists;
+            return false;
         }
 
         /// <summary>

@@ -61,9 +61,9 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                                                       InsertFunctionOption insertFunctionOption)
         {
 
-            // The result is not used later in this method, but the call still runs against
-            // codeClass.Members, so codeClass must not be null here.
-            string tempFunctionName = GenerateTempFunctionName(codeClass.Members);
+            // The result is not used, but the call still runs against codeClass.Members, so
+            // codeClass must not be null here.
+            GenerateTempFunctionName(codeClass.Members);
             string functionText = GetFunctionText(function);
             EnvDTE.CodeFunction newFunction;
 
@@ -123,8 +123,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                                                               FunctionDescriptor function, EnvDTE.ProjectItem source,
                                                               EnvDTE.TextDocument sourceDoc, EnvDTE.CodeModel codeModel)
         {
-
-            String VBTemplateFolder = source.Name;
 
             string functionText = GetFunctionText(function);
 
@@ -236,7 +234,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             FunctionParameters parameters = function.Parameters;
             int parmCount = 0;
                     
-            foreach (FunctionParameter functionParm in parameters) 
+            foreach (FunctionParameter functionParameter in parameters) 
             {
                 //Only add a comma if there is more then one parameter
                 if (parmCount > 0) 
@@ -244,7 +242,6 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     functionString.Append(", ");
                 }
                 parmCount++;
-                FunctionParameter functionParameter = functionParm;
 
                 //Only add modifier if not a blank string
                 if (functionParameter.Modifier != String.Empty) {
