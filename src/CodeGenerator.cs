@@ -505,10 +505,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         protected string GenerateTempFunctionName(CodeElements codeElements)
         {
             int id = 1;
-            while (DoesFunctionNameExist(codeElements, "TestStandGeneratedFunction" + id.ToString()))
+            while (DoesFunctionNameExist(codeElements, StringConstants.TSGeneratedFunctionPrefix + id.ToString()))
                 id++;
 
-            return "TestStandGeneratedFunction" + id.ToString();
+            return StringConstants.TSGeneratedFunctionPrefix + id.ToString();
         }
 
 
@@ -584,9 +584,9 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             // Put the new function after an empty line.
             if (start.LineCharOffset > 1)
             {
-                text = "\r\n" + text;
+                text = StringConstants.NewLine + text;
             }
-            EditPointAsynchronousCall.Insert(start, "\r\n" + text);
+            EditPointAsynchronousCall.Insert(start, StringConstants.NewLine + text);
             if (format)
             {
                 EditPointAsynchronousCall.SmartFormat(saveLocation, start);
@@ -596,12 +596,12 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         protected internal static UsingStatements GetCurrentUsingStatements(string fileText, FunctionLanguage language, ref int insertLine)
         {
             UsingStatements usingStatements = new UsingStatements();
-            string usingString = "using ";
+            string usingString = StringConstants.Using;
             if (language == FunctionLanguage.LanguageVB)
             {
-                usingString = "Imports ";
+                usingString = StringConstants.VBImports;
             }
-            char[] splitChars = "\n".ToCharArray();
+            char[] splitChars = StringConstants.SingleNewLine.ToCharArray();
             string[] allFileLines = fileText.Split(splitChars);
             Regex regEx = new Regex(_usingStatementRegexStart + usingString.Trim() + _usingStatementRegexEnd);
             Regex commentEx = new Regex(_commentRegex);
@@ -635,10 +635,10 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         protected void AddUsingStatements(TextDocument doc, UsingStatements usingStatements,
             FunctionLanguage language)
         {
-            string usingString = "using ";
+            string usingString = StringConstants.Using;
             if (language == FunctionLanguage.LanguageVB)
             {
-                usingString = "Imports ";
+                usingString = StringConstants.VBImports;
             }
             if (usingStatements.Count > 0)
             {
@@ -658,7 +658,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                         // Each statement is added only if it is not already present after
                         // whitespace and comments are normalised. When every statement is present,
                         // an empty string is inserted.
-                        usingStatementsToString += usingString + statement.Text + "\r\n";
+                        usingStatementsToString += usingString + statement.Text + StringConstants.NewLine;
                     }
                 }
                 EditPointAsynchronousCall.MoveToLineAndOffset(startEditPoint, insertLine, 1);
@@ -752,14 +752,14 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                 EditPointAsynchronousCall.LineDown(endEditPoint, 1);
                 EditPointAsynchronousCall.StartOfLine(endEditPoint);
                 startEditPoint = EditPointAsynchronousCall.CreateEditPoint(endEditPoint);
-                EditPointAsynchronousCall.Insert(endEditPoint, "\r\n" + functionString);
+                EditPointAsynchronousCall.Insert(endEditPoint, StringConstants.NewLine + functionString);
             }
             else if (insertOption == InsertFunctionOption.InsertAbove)
             {
                 endEditPoint = EditPointAsynchronousCall.TextPointCreateEditPoint(startPoint);
                 EditPointAsynchronousCall.StartOfLine(endEditPoint);
                 startEditPoint = EditPointAsynchronousCall.CreateEditPoint(endEditPoint);
-                EditPointAsynchronousCall.Insert(endEditPoint, functionString + "\r\n");
+                EditPointAsynchronousCall.Insert(endEditPoint, functionString + StringConstants.NewLine);
             }
             else
             {

@@ -464,7 +464,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 				{
 					_editPoint.EndOfLine();
 					if (_editPoint.AtEndOfDocument)
-						_editPoint.Insert("\r\n");
+						_editPoint.Insert(StringConstants.NewLine);
 					else
 						_editPoint.LineDown(1);
 				}

@@ -297,7 +297,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             }
 
             // Ends with CRLF so the next insertion starts on a fresh line.
-            functionString.Append("\r\n");
+            functionString.Append(StringConstants.NewLine);
             
             return functionString.ToString();   
         }
@@ -383,7 +383,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
             // Save where the new function should be placed.
             EnvDTE.EditPoint functionStartPoint = EditPointAsynchronousCall.CreateEditPoint(editPoint);
 
-            EditPointAsynchronousCall.Insert(editPoint, functionString + "\r\n");
+            EditPointAsynchronousCall.Insert(editPoint, functionString + StringConstants.NewLine);
             // Formats only the inserted range, from the saved start to where editPoint ended up
             // after Insert.
             EditPointAsynchronousCall.SmartFormat(functionStartPoint, editPoint);
