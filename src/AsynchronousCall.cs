@@ -19,13 +19,13 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         private const int numAttempts = 20;
         private const int sleepTime = 200;
 
+        public delegate void AsyncCall();
+
         /// <summary>
         /// Calls one marshalled operation and retries it while the environment rejects the call or
         /// reports an unexpected failure. Each pass sleeps 200 ms, even the one that succeeds,
         /// before the loop checks callSucceeded.
         /// </summary>
-        public delegate void AsyncCall();
-
         public static void MakeCall(AsyncCall call)
         {
             bool callSucceeded = false;
@@ -38,7 +38,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                     call();
                     callSucceeded = true;
                 }
-                catch(System.Runtime.InteropServices.COMException e)
+                catch(COMException e)
                 {
                     if(e.ErrorCode != callRejectedByCalleeErrorCode && e.ErrorCode != catastrophicFailureErrorCode)
                         throw e;
@@ -52,7 +52,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
                         throw e;
                 }
                 ++iteration;
-                System.Threading.Thread.Sleep(sleepTime);
+                Thread.Sleep(sleepTime);
             }
         }
 

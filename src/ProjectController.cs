@@ -47,7 +47,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		{
 			// Validate arguments.
 			if (dte == null)
-				throw new VSException(NationalInstruments.Internal.VSCodeGeneration.VSErrorType.VSDTEIsNullError);
+				throw new VSException(VSErrorType.VSDTEIsNullError);
 
 			// Save input.
 			_dte = dte;
@@ -68,7 +68,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		{
 			// Validate arguments.
 			if (dte == null)
-				throw new VSException(NationalInstruments.Internal.VSCodeGeneration.VSErrorType.VSDTEIsNullError);
+				throw new VSException(VSErrorType.VSDTEIsNullError);
 
 			// Save input.
 			_dte = dte;
@@ -185,7 +185,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			// The file must exist on disk even to search for it; a missing file throws instead of
 			// returning false.
 			if (!DoesFileExist(sourceFile))
-				throw new VSException(NationalInstruments.Internal.VSCodeGeneration.VSErrorType.VSSourceNotFoundError, sourceFile);
+				throw new VSException(VSErrorType.VSSourceNotFoundError, sourceFile);
 
 			// See if the project item exists anywhere in the solution
 			source = DTEAsynchronousCall.FindProjectItem(_dte, sourceFile);
@@ -287,7 +287,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 		{
 			// Fails fast for a file missing on disk, before any solution lookup.
 			if (!ProjectController.DoesFileExist(projectFile))
-				throw new VSException(NationalInstruments.Internal.VSCodeGeneration.VSErrorType.VSProjectNotFoundError, projectFile);
+				throw new VSException(VSErrorType.VSProjectNotFoundError, projectFile);
 
 			// step through the dte solution's projects to find the desired one
 			EnvDTE.Projects projects = DTEAsynchronousCall.GetSolutionProjects(_dte);
@@ -359,7 +359,7 @@ namespace NationalInstruments.Internal.VSCodeGeneration
 			EnvDTE.ProjectItem foundItem = null;
 
 			if (!DoesFileExist(sourceFile))
-				throw new VSException(NationalInstruments.Internal.VSCodeGeneration.VSErrorType.VSSourceNotFoundError, sourceFile);
+				throw new VSException(VSErrorType.VSSourceNotFoundError, sourceFile);
 
 			// Check each project item, and see if it's at least tangentially targeted at our source file
 			long count = ProjectItemsAsynchronousCall.GetCount(projectItems);
