@@ -577,19 +577,19 @@ namespace NationalInstruments.Internal.VSCodeGeneration
         protected void AddTextToEndOfFile(TextDocument doc, string text, bool format)
         {
             // Move to the end of the file.
-            var start = TextDocumentAsynchronousCall.EndPointCreateEditPoint(doc);
+            EditPoint endPoint = TextDocumentAsynchronousCall.EndPointCreateEditPoint(doc);
             // The copy keeps the original end position, so only the newly appended text is
             // reformatted.
-            EditPoint saveLocation = EditPointAsynchronousCall.CreateEditPoint(start);
+            EditPoint saveLocation = EditPointAsynchronousCall.CreateEditPoint(endPoint);
             // Put the new function after an empty line.
-            if (start.LineCharOffset > 1)
+            if (endPoint.LineCharOffset > 1)
             {
                 text = StringConstants.NewLine + text;
             }
-            EditPointAsynchronousCall.Insert(start, StringConstants.NewLine + text);
+            EditPointAsynchronousCall.Insert(endPoint, StringConstants.NewLine + text);
             if (format)
             {
-                EditPointAsynchronousCall.SmartFormat(saveLocation, start);
+                EditPointAsynchronousCall.SmartFormat(saveLocation, endPoint);
             }
         }
 
